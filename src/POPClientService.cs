@@ -403,7 +403,7 @@ namespace POPClient
                     }
 
                     DateTime LastWrite = System.IO.File.GetLastWriteTime(CurrentLogpath);
-                    if ((DateTime.Now - LastWrite).Hours > 12)
+                    if ((DateTime.Now - LastWrite).TotalHours > 12)
                     {
                         if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                         {
