@@ -6,6 +6,7 @@ using System.ServiceProcess;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 using System.Configuration;
 
 namespace POPClient
@@ -444,6 +445,7 @@ namespace POPClient
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SaveSession(string session)
         {
 
@@ -578,13 +580,14 @@ namespace POPClient
                 if (scriptfilelenDown > 0)
                 {
                     byte[] shareDocument = new byte[scriptfilelenDown];
-                    FileStream writeStream = new FileStream(@ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-                   
-                    shareDocument = ws.WS_DownLoadScript_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), GetComputerName(), DownloadFile);
-                    writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                    // cleanup stream
-                    writeStream.Close();
-                    writeStream.Dispose();
+                    using (FileStream writeStream = new FileStream(@ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        shareDocument = ws.WS_DownLoadScript_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), GetComputerName(), DownloadFile);
+                        writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                        // cleanup stream
+                        writeStream.Close();
+                        writeStream.Dispose();
+                    }
                 }
                 if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                 {
@@ -602,11 +605,13 @@ namespace POPClient
                 if (scriptfilelenInstall > 0)
                 {
                     byte[] shareDocument = new byte[scriptfilelenInstall];
-                    FileStream writeStream = new FileStream(@ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + InstallFile, FileMode.Create, FileAccess.ReadWrite);
-                    shareDocument = ws.WS_DownLoadScript_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), GetComputerName(), InstallFile);
-                    writeStream.Write(shareDocument, 0, scriptfilelenInstall); 
-                    // cleanup stream
-                    writeStream.Close();
+                    using (FileStream writeStream = new FileStream(@ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + InstallFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        shareDocument = ws.WS_DownLoadScript_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), GetComputerName(), InstallFile);
+                        writeStream.Write(shareDocument, 0, scriptfilelenInstall); 
+                        // cleanup stream
+                        writeStream.Close();
+                    }
                 }
                 if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                 {
@@ -861,16 +866,18 @@ namespace POPClient
                     {
                         byte[] shareDocument = new byte[updatelen];
                     
-                        FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile, FileMode.Create, FileAccess.ReadWrite);
-                        shareDocument = ws.WS_DownLoadUpdate_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString());
-                        writeStream.Write(shareDocument, 0, updatelen);
-                        // cleanup stream
-                        writeStream.Close();
-                        writeStream.Dispose();
+                        using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile, FileMode.Create, FileAccess.ReadWrite))
+                        {
+                            shareDocument = ws.WS_DownLoadUpdate_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString());
+                            writeStream.Write(shareDocument, 0, updatelen);
+                            // cleanup stream
+                            writeStream.Close();
+                            writeStream.Dispose();
+                        }
+                        //Copia da tmp a new
+                        System.IO.File.Copy(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile, ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateNewFile);
+                        System.IO.File.Delete(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile);
                     }
-                    //Copia da tmp a new
-                    System.IO.File.Copy(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile, ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateNewFile);
-                    System.IO.File.Delete(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + UpdateTmpFile);
                 }
             }
             catch (Exception ex)
@@ -885,6 +892,7 @@ namespace POPClient
         /// </summary>
         /// <param name="campi"></param>
         /// <param name="valori"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SaveXMLField(string campi, string valori)
         {
             try
@@ -921,6 +929,7 @@ namespace POPClient
         /// </summary>
         /// <param name="campi"></param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public string GetXMLField(string campi)
         {
             try
@@ -1043,13 +1052,14 @@ namespace POPClient
                 {
                     byte[] shareDocument = new byte[scriptfilelenDown];
 
-                    FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                    shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                    writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                    // cleanup stream
-                    writeStream.Close();
-                    writeStream.Dispose();
+                    using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                        writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                        // cleanup stream
+                        writeStream.Close();
+                        writeStream.Dispose();
+                    }
                 }
                 if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                 {
@@ -1088,13 +1098,14 @@ namespace POPClient
                     {
                         byte[] shareDocument = new byte[scriptfilelenDown];
 
-                        FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                        shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                        writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                        // cleanup stream
-                        writeStream.Close();
-                        writeStream.Dispose();
+                        using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                        {
+                            shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                            writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                            // cleanup stream
+                            writeStream.Close();
+                            writeStream.Dispose();
+                        }
                     }
                     if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                     {
@@ -1134,13 +1145,14 @@ namespace POPClient
                         {
                             byte[] shareDocument = new byte[scriptfilelenDown];
 
-                            FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                            shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                            writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                            // cleanup stream
-                            writeStream.Close();
-                            writeStream.Dispose();
+                            using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                            {
+                                shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                                writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                                // cleanup stream
+                                writeStream.Close();
+                                writeStream.Dispose();
+                            }
                         }
                         if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                         {
@@ -1171,13 +1183,14 @@ namespace POPClient
                             {
                                 byte[] shareDocument = new byte[scriptfilelenDown];
 
-                                FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                                shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                                writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                                // cleanup stream
-                                writeStream.Close();
-                                writeStream.Dispose();
+                                using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                                {
+                                    shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                                    writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                                    // cleanup stream
+                                    writeStream.Close();
+                                    writeStream.Dispose();
+                                }
                             }
                             if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                             {
@@ -1202,13 +1215,14 @@ namespace POPClient
                             {
                                 byte[] shareDocument = new byte[scriptfilelenDown];
 
-                                FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                                shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                                writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                                // cleanup stream
-                                writeStream.Close();
-                                writeStream.Dispose();
+                                using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                                {
+                                    shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                                    writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                                    // cleanup stream
+                                    writeStream.Close();
+                                    writeStream.Dispose();
+                                }
                             }
                             if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                             {
@@ -1230,13 +1244,14 @@ namespace POPClient
                             {
                                 byte[] shareDocument = new byte[scriptfilelenDown];
 
-                                FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite);
-
-                                shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
-                                writeStream.Write(shareDocument, 0, scriptfilelenDown);
-                                // cleanup stream
-                                writeStream.Close();
-                                writeStream.Dispose();
+                                using (FileStream writeStream = new FileStream(ConfigurationManager.AppSettings["MAIN_PATH"].ToString() + DownloadFile, FileMode.Create, FileAccess.ReadWrite))
+                                {
+                                    shareDocument = ws.AnsibleDownloadPS1GetDocument(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), GetXMLField("current"), DownloadFile);
+                                    writeStream.Write(shareDocument, 0, scriptfilelenDown);
+                                    // cleanup stream
+                                    writeStream.Close();
+                                    writeStream.Dispose();
+                                }
                             }
                             if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                             {
