@@ -156,7 +156,7 @@ namespace POPClient
                 if (WS_Result == 99)
                 {
                     //Download new version
-                    DownnloadNewVersion();
+                    DownloadNewVersion();
                 }
                 intStage = 4;
                 if (WS_Result == 6)
@@ -838,7 +838,7 @@ namespace POPClient
             }
         }
 
-        protected void DownnloadNewVersion()
+        protected void DownloadNewVersion()
         {
             try
             {
