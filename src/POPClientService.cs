@@ -304,16 +304,16 @@ namespace POPClient
                 ws.Url = GetPOPConsoleWSPath();
                 //Recupero lista file
                 string path = ConfigurationManager.AppSettings["MAIN_PATH"];
-                string[] dirs = System.IO.Directory.GetFiles(path.Substring(0,path.Length-1), "*.html", System.IO.SearchOption.AllDirectories);
-                for (int i = 0; i <= dirs.Length - 1; i++)
+                string[] logFiles = System.IO.Directory.GetFiles(path.Substring(0,path.Length-1), "*.html", System.IO.SearchOption.AllDirectories);
+                for (int i = 0; i <= logFiles.Length - 1; i++)
                 {
-                    string CurrentLogpath = dirs[i];
+                    string CurrentLogpath = logFiles[i];
                     if (ConfigurationManager.AppSettings["DEBUG_MODE"].ToString() == "2")
                     {
                         eventLog1.WriteEntry("timerLog_Elapsed - Preso in carico file : " + CurrentLogpath, EventLogEntryType.Information);
                     }
 
-                    string CurrentLogfilename = dirs[i].Substring(CurrentLogpath.LastIndexOf('\\') + 1, CurrentLogpath.Length - CurrentLogpath.LastIndexOf('\\') - 1);
+                    string CurrentLogfilename = logFiles[i].Substring(CurrentLogpath.LastIndexOf('\\') + 1, CurrentLogpath.Length - CurrentLogpath.LastIndexOf('\\') - 1);
                     byte[] LogToWrite = System.IO.File.ReadAllBytes(CurrentLogpath);
                     ws.WS_UploadLog_V5(ConfigurationManager.AppSettings["KEY_VALUE_ACK"].ToString(), this.GetXMLField("current"), GetComputerName(), CurrentLogfilename, LogToWrite);
                     LogToWrite = null;
