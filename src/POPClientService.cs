@@ -992,8 +992,7 @@ namespace POPClient
                     }
                     break;
                 case PlatformID.Win32NT:
-                    int i = Environment.OSVersion.Version.Major;
-                    switch (i)
+                    switch (Environment.OSVersion.Version.Major)
                     {
                         case 3:
                             return "NT 3.51";
